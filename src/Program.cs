@@ -42,12 +42,11 @@ namespace DorneVel
 
             if (levelString.Length > 1 && bLevels.Count() > 0)
             {
-                // Text before the first "%" must parse as a 16-bit integer, or this throws
-                // uncaught.
-                int newPercentage = Convert.ToInt16(levelString.Split('%').ElementAt(0));
+                // Text before the first "%" that isn't a 16-bit integer sets nothing.
+                short newPercentage;
 
                 // A request above the last listed level sets nothing.
-                if ((newPercentage >= 0) && (newPercentage <= bLevels[bLevels.Count() - 1]))
+                if (Int16.TryParse(levelString.Split('%').ElementAt(0), out newPercentage) && (newPercentage >= 0) && (newPercentage <= bLevels[bLevels.Count() - 1]))
                 {
                     byte targetLevel = 100;
 

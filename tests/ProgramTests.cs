@@ -47,7 +47,9 @@ namespace DorneVel.Tests
         [Theory]
         [InlineData("%")]
         [InlineData("101%")]
-        public void SetsNothingForBarePercentOrAboveLastLevel(string request)
+        [InlineData("abc%")]
+        [InlineData("99999%")]
+        public void SetsNothingForBarePercentBadNumberOrAboveLastLevel(string request)
         {
             Assert.Equal(40, Run(request));
             Assert.Equal("CurrentBrightness=40", Brightness());
