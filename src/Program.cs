@@ -15,7 +15,7 @@ namespace DorneVel
 
             // Returned when no supported levels are found; it lies outside the byte range 0–255 of
             // a real reading.
-            int brghtnss = 311;
+            int brightness = 311;
 
             bLevels = GetBrightnessLevels();
 
@@ -23,7 +23,7 @@ namespace DorneVel
             {
                 // Read before any change, so the exit code is the brightness prior to setting a
                 // new level.
-                brghtnss = GetBrightness();
+                brightness = GetBrightness();
             }
 
             if (Array.FindIndex(args, item => item.Contains("%")) > -1)
@@ -31,7 +31,7 @@ namespace DorneVel
                 startup_brightness();
             }
 
-            return brghtnss;
+            return brightness;
         }
 
         private static void startup_brightness()
